@@ -1063,6 +1063,11 @@ namespace HwTest
                 try
                 {
                     var bench = new GpuBench();
+                    new System.Threading.Thread(() =>
+                    {
+                        while (!_gpuCancel) System.Threading.Thread.Sleep(100);
+                        bench.Cancel = true;
+                    }) { IsBackground = true }.Start();
                     GpuFrame frame = bench.Run(_surface, secs, _gpuLevel, accent, (el, fps) => SafeInvoke(() =>
                     {
                         _chartGpu.Push((float)fps);

@@ -190,6 +190,9 @@ namespace HwTest
 
             // A paint before the first tick still finds a double in Tag.
             surface.Tag = 0.0;
+            // Mono attaches a timer only to a thread whose message queue already exists, and one
+            // pump creates it.
+            System.Windows.Forms.Application.DoEvents();
             timer.Start();
 
             while (true)
