@@ -81,7 +81,17 @@ namespace HwTest
     // 可纵向滚动的页面：控件放在 Inner 里，布局设置 Inner.Height
     public class ScrollPage : Panel
     {
-        public Panel Inner = new Panel();
+        public Panel Inner = new InnerPanel();
+
+        /// <summary>Never shorter than the page, so a layout's height only decides when it scrolls.</summary>
+        private class InnerPanel : Panel
+        {
+            protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
+            {
+                if (Parent != null) height = Math.Max(height, Parent.ClientSize.Height);
+                base.SetBoundsCore(x, y, width, height, specified);
+            }
+        }
 
         public ScrollPage()
         {

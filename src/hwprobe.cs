@@ -182,10 +182,14 @@ namespace HwTest
                 }
 
                 // The frame time reaches the surface through Tag. Invalidate followed by Update
-                // repaints synchronously, so each counted tick is one drawn frame.
-                surface.Tag = t;
-                surface.Invalidate();
-                surface.Update();
+                // repaints synchronously, so each counted tick is one drawn frame. This runs on the
+                // surface's own thread, because Mono's controls break when touched from another.
+                surface.Invoke((System.Windows.Forms.MethodInvoker)delegate
+                {
+                    surface.Tag = t;
+                    surface.Invalidate();
+                    surface.Update();
+                });
             };
 
             // A paint before the first tick still finds a double in Tag.

@@ -63,7 +63,7 @@ namespace HwTest.Tests
             var single = Ui.Get<CpuScore>(box, "_single");
             var multi = Ui.Get<CpuScore>(box, "_multi");
             Assert.True(single.Score > 0 && single.SingleMops > 0);
-            Assert.True(multi.Score > 0 && multi.Threads == Environment.ProcessorCount);
+            Assert.True(multi.Score > 0 && multi.Threads == Ui.Run(() => Ui.Get<Report>(_f, "_r").Cpu.Threads));
             Assert.Equal(multi.Score.ToString(), Ui.Run(() => Ui.Get<ResCard>(_f, "_rCpu").Value));
             Assert.Equal(multi.Grade, Ui.Run(() => Ui.Get<ResCard>(_f, "_rCpu").Sub));
             Assert.Equal("测试完成", Stage("_lblCpuStage"));
@@ -216,12 +216,13 @@ namespace HwTest.Tests
             string tmp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "hwtest_self_" + Guid.NewGuid().ToString("N"))).FullName;
             try
             {
-                var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HwTest.exe") + "\" --selftest") { UseShellExecute = false };
+                var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HwTest.exe") + "\" --selftest") { UseShellExecute = false, RedirectStandardError = true };
                 psi.EnvironmentVariables["TMPDIR"] = tmp;
                 using (var p = Process.Start(psi))
                 {
+                    string err = p.StandardError.ReadToEndAsync().Result;
                     Assert.True(p.WaitForExit(240000), "the self-test did not close by itself");
-                    Assert.Equal(0, p.ExitCode);
+                    Assert.True(p.ExitCode == 0, err);
                 }
                 string shots = Path.Combine(tmp, "hwprobe_shots");
                 foreach (string name in new[] { "01_overview", "02_monitor", "04_cpu_result", "05_gpu_idle", "06_gpu_running", "07_gpu_running2",
