@@ -1614,8 +1614,7 @@ namespace HwTest
                 if (_lastSingle != null)
                     sb.AppendLine(string.Format("  CPU 单核: {0} 分  (整数 {1:0} / 浮点 {2:0} Mops)", _lastSingle.Score, _lastSingle.IntMops, _lastSingle.FloatMops));
                 if (_lastMulti != null)
-                    sb.AppendLine(string.Format("  CPU 多核: {0} 分  加速比 {1:0.00}x", _lastMulti.Score,
-                        _lastSingle != null && _lastSingle.MultiMops > 0 ? _lastMulti.MultiMops / _lastSingle.SingleMops : 0.0));
+                    sb.AppendLine(string.Format("  CPU 多核: {0} 分  加速比 {1:0.00}x", _lastMulti.Score, _lastMulti.MopsSpeedupSafe(_lastSingle)));
                 if (_diskLast != null)
                     sb.AppendLine(string.Format("  硬盘: 顺序读 {0:0.0} / 写 {1:0.0} MB/s, 4K 随机读 {2:0} IOPS, 得分 {3}",
                         _diskLast.SeqReadMBs, _diskLast.SeqWriteMBs, _diskLast.RndReadIOPS, _diskLast.Score));

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -73,6 +74,13 @@ namespace HwTest.Tests
             });
         }
 
-        public static bool Busy(MainForm f) { return Run(() => Get<bool>(f, "_busy")); }
+        /// <summary>Points the WMI stand-in at a repository file with this text.</summary>
+        public static string UseRepository(string text)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "hwtest_wmi_" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(path, text);
+            Environment.SetEnvironmentVariable("HWTEST_WMI_REPOSITORY", path);
+            return path;
+        }
     }
 }
