@@ -12,7 +12,8 @@ namespace HwTest.Tests
     /// <summary>The scan, the live monitor and the report, on a machine the test describes to the WMI stand-in.</summary>
     public class ScanTests : IDisposable
     {
-        // No Win32_SoundDevice and no Win32_Battery: those two sections are unavailable.
+        // No Win32_SoundDevice: that section is unavailable. Win32_Battery is declared with no
+        // instances, as on a desktop: no error and no battery row.
         private const string Machine = @"
 [root\cimv2:Win32_OperatingSystem]
 Caption=Test Windows 11
@@ -60,6 +61,7 @@ NetEnabled=TRUE
 [root\cimv2:Win32_NetworkAdapterConfiguration]
 MACAddress=02:00:00:00:00:01
 IPAddress={fe80::1,10.1.2.3}
+[root\cimv2:Win32_Battery]
 [root\cimv2:Win32_PerfFormattedData_Counters_ProcessorInformation]
 Name=_Total
 PercentProcessorPerformance=110
@@ -105,8 +107,8 @@ BytesSentPerSec=1048576
         public void Scan_FillsTheCardsFromTheRepository_AndCountsMissingSections()
         {
             _f = Ui.OpenMain();
-            Assert.Equal(new[] { "声卡", "电池" }, Ui.Run(() => Ui.Get<Report>(_f, "_r").Errors.Select(e => e.Split(':')[0]).ToArray()));
-            Assert.EndsWith("2 个项目不可用", Ui.Run(() => Ui.Get<Label>(_f, "_lblScan").Text));
+            Assert.Equal(new[] { "声卡" }, Ui.Run(() => Ui.Get<Report>(_f, "_r").Errors.Select(e => e.Split(':')[0]).ToArray()));
+            Assert.EndsWith("1 个项目不可用", Ui.Run(() => Ui.Get<Label>(_f, "_lblScan").Text));
 
             Assert.Equal("AMD Ryzen 7 5800X 8-Core Processor", Card(_f, "_cCpu"));
             // SpecDb knows the model: base clock and codename come from it.
@@ -123,7 +125,9 @@ BytesSentPerSec=1048576
             Assert.Equal("7 nm", cpu["制程工艺"]);
             Assert.Equal("GDDR6", Rows(_f, "_gpuSpec")["显存类型"]);
             Assert.Equal("16.0 GB DDR5  @ 3600 MT/s", Rows(_f, "_memMods")["DIMM1"]);
-            Assert.Equal("Acme 2.5GbE  2.5 Gbps  10.1.2.3", Rows(_f, "_sysNet")["网卡"]);
+            var net = Rows(_f, "_sysNet");
+            Assert.Equal("Acme 2.5GbE  2.5 Gbps  10.1.2.3", net["网卡"]);
+            Assert.DoesNotContain("电池", net.Keys);
         }
 
         [Fact]

@@ -4,7 +4,10 @@
 // variable, else wmi-repository.txt beside the program. Its format: one block per instance, a
 // header "[namespace:Class]" (e.g. [root\cimv2:Win32_Processor]) followed by "Property=Value" lines;
 // a value written {a,b} is a string array, any other value is text; lines starting with # are
-// comments. Like WMI, a missing file, namespace or class throws a ManagementException.
+// comments. A header with no Property=Value lines after it declares the class with no instances:
+// its query answers an empty collection, as WMI does for a class the machine has none of (such as
+// Win32_Battery on a desktop). Like WMI, a missing file, namespace or class throws a
+// ManagementException.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -90,7 +93,7 @@ namespace System.Management
             return string.IsNullOrEmpty(p) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wmi-repository.txt") : p;
         }
 
-        /// <summary>The namespace's instances in file order, each with its class name.</summary>
+        /// <summary>The namespace's instances in file order, each with its class name; a class declared with no instances has a null one.</summary>
         internal static List<KeyValuePair<string, ManagementObject>> Read(string ns)
         {
             string path = FilePath();
@@ -119,7 +122,7 @@ namespace System.Management
                     : value;
             }
             if (!known) throw new ManagementException("Invalid namespace " + ns);
-            return list;
+            return list.ConvertAll(i => i.Value.Properties.Count == 0 ? new KeyValuePair<string, ManagementObject>(i.Key, null) : i);
         }
 
         internal static List<ManagementObject> Query(string ns, string wql)
@@ -132,6 +135,7 @@ namespace System.Management
             var result = new List<ManagementObject>();
             foreach (var i in all)
             {
+                if (i.Value == null) continue;
                 if (q.Groups["prop"].Success && !Matches(i.Value[q.Groups["prop"].Value], q.Groups["literal"], wql)) continue;
                 if (list == "*") { result.Add(i.Value); continue; }
                 // Only the selected properties come back.
