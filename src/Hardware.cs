@@ -668,9 +668,9 @@ namespace HwTest
             switch (f)
             {
                 case 8: return "DIMM";
-                case 9: return "SODIMM";
-                case 12: return "SRIMM";
-                case 13: return "SMD";
+                case 12: return "SODIMM";
+                case 13: return "SRIMM";
+                case 14: return "SMD";
                 default: return "";
             }
         }

@@ -36,8 +36,9 @@ namespace HwTest {
             return null;
         }
         /// <summary>
-        /// Returns the entry with the longest stored name found inside the normalized adapter name,
-        /// or null when none is found.
+        /// Returns the entry with the longest stored name found as whole words inside the normalized
+        /// adapter name and not followed by a variant suffix (TI, SUPER, XT, XTX), or null when none
+        /// is found: "RX 570" is not found in "RX 5700", nor "RTX 3060" in "RTX 3060 TI".
         /// </summary>
         public static GpuSpec Gpu(string name) {
             if (string.IsNullOrEmpty(name)) return null;
@@ -47,16 +48,19 @@ namespace HwTest {
             // found on equal lengths.
             GpuSpec best = null; int bestLen = 0; string n = Norm(name);
             foreach (var kv in _gpu)
-                if (kv.Key.Length > bestLen && n.IndexOf(kv.Key, System.StringComparison.OrdinalIgnoreCase) >= 0) { best = kv.Value; bestLen = kv.Key.Length; }
+                if (kv.Key.Length > bestLen && System.Text.RegularExpressions.Regex.IsMatch(n, @"(?<![A-Z0-9])" + System.Text.RegularExpressions.Regex.Escape(kv.Key) + @"(?![A-Z0-9]| (TI|SUPER|XT|XTX)\b)")) { best = kv.Value; bestLen = kv.Key.Length; }
             return best;
         }
         /// <summary>
         /// Uppercases first so that "(tm)" and "(TM)" are both removed. It then collapses runs of
-        /// whitespace and trims. "Intel(R) Core(TM) i5-9400F" becomes "INTEL CORE I5-9400F".
+        /// whitespace and trims. "Intel(R) Core(TM) i5-9400F" becomes "INTEL CORE I5-9400F". The
+        /// word GRAPHICS before a model number goes, so "Intel(R) UHD Graphics 630" becomes
+        /// "INTEL UHD 630".
         /// </summary>
         private static string Norm(string s) {
             s = s.ToUpperInvariant();
             s = s.Replace("(R)", "").Replace("(TM)", "").Replace("®", "").Replace("™", "");
+            s = System.Text.RegularExpressions.Regex.Replace(s, @"\bGRAPHICS\s+(?=\d)", "");
             s = System.Text.RegularExpressions.Regex.Replace(s, @"\s+", " ");
             return s.Trim();
         }
@@ -71,7 +75,9 @@ namespace HwTest {
             m = System.Text.RegularExpressions.Regex.Match(brand, @"(E5-\d{4}\s*v\d|E3-\d{4}\s*v\d|Xeon\s+[A-Z]?\d{4})",
                 System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             if (m.Success) return Norm(m.Value);
-            m = System.Text.RegularExpressions.Regex.Match(brand, @"(Athlon\s+\d{3,4}[A-Z]{0,2}|Pentium\s+[A-Z]?\d{4}[A-Z]?|Celeron\s+[A-Z]?\d{4}[A-Z]?)",
+            // Athlon keeps its family word, as stored; Pentium and Celeron give the model alone, past
+            // a trademark mark and the words Gold, Silver or CPU ("Pentium(R) Gold G5400" gives "G5400").
+            m = System.Text.RegularExpressions.Regex.Match(brand, @"(Athlon\S*\s+(X4\s+)?\d{3,4}[A-Z]{0,2}|(?<=(Pentium|Celeron)\S*(\s+(Gold|Silver|CPU))*\s+)[A-Z]?\d{4}[A-Z]?)",
                 System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             if (m.Success) return Norm(m.Value);
             return "";

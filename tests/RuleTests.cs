@@ -40,11 +40,21 @@ namespace HwTest.Tests
             Assert.Equal("UHD 630", SpecDb.Cpu("Intel(R) Core(TM) i5-9400 CPU @ 2.90GHz").Igpu);
             Assert.Equal("R7 5800X", SpecDb.Cpu("AMD Ryzen 7 5800X 8-Core Processor").Name);
             Assert.Equal("Athlon 200GE", SpecDb.Cpu("AMD Athlon 200GE with Radeon Vega Graphics").Name);
+            // Pentium and Celeron names carry a trademark mark and extra words before the model.
+            Assert.Equal("G4560", SpecDb.Cpu("Intel(R) Pentium(R) CPU G4560 @ 3.50GHz").Name);
+            Assert.Equal("G5400", SpecDb.Cpu("Intel(R) Pentium(R) Gold G5400 CPU @ 3.70GHz").Name);
+            Assert.Equal("N5095", SpecDb.Cpu("Intel(R) Celeron(R) N5095 @ 2.00GHz").Name);
+            Assert.Equal("Athlon X4 860K", SpecDb.Cpu("AMD Athlon(tm) X4 860K Quad Core Processor").Name);
             Assert.Null(SpecDb.Cpu("Some Future CPU"));
             Assert.Null(SpecDb.Cpu(""));
             // The longest model name found in the adapter name wins.
             Assert.Equal("GTX 1660 SUPER", SpecDb.Gpu("NVIDIA GeForce GTX 1660 SUPER").Name);
             Assert.Equal("Ampere", SpecDb.Gpu("NVIDIA GeForce RTX 3060").Architecture);
+            // A model not listed is not taken for a listed one whose name it starts with.
+            Assert.Null(SpecDb.Gpu("AMD Radeon RX 5700"));
+            Assert.Null(SpecDb.Gpu("NVIDIA GeForce RTX 3060 Ti"));
+            // Intel names its integrated adapters with the word Graphics before the number.
+            Assert.Equal("UHD 630", SpecDb.Gpu("Intel(R) UHD Graphics 630").Name);
             Assert.Null(SpecDb.Gpu("Microsoft Basic Display Adapter"));
         }
 
@@ -62,6 +72,7 @@ namespace HwTest.Tests
             var r = new CpuBench { Cancel = true }.Run(2, 2000000, 1000000);
             Assert.Equal(0, r.Score);
             Assert.Equal(0, r.MultiMops);
+
         }
 
         [Fact]

@@ -209,6 +209,7 @@ BytesSentPerSec=1048576
 DeviceLocator=A
 SMBIOSMemoryType=0
 MemoryType=24
+FormFactor=12
 ConfiguredClockSpeed=1333
 [root\cimv2:Win32_PhysicalMemory]
 DeviceLocator=B
@@ -244,6 +245,8 @@ NetEnabled=FALSE
             Report r = Hardware.Collect();
             // SMBIOSMemoryType 0 falls back to MemoryType; an unknown code is named by number.
             Assert.Equal(new[] { "DDR3", "类型 99" }, r.Mem.Modules.Select(m => m.Type).ToArray());
+            // Form factor 12 is the laptop module.
+            Assert.Equal(new[] { "SODIMM", "" }, r.Mem.Modules.Select(m => m.Form).ToArray());
             Assert.Equal("DDR3", r.Mem.Type);
             Assert.Equal("1600", r.Mem.Speed);
             Assert.Equal(2, r.Mem.Slots);
