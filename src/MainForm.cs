@@ -898,6 +898,7 @@ namespace HwTest
             _btnCpuRun.Enabled = false;
             _btnCpuStop.Enabled = true;
             _cpuResult.Clear();
+            _lastMulti = null;
             int iters = 12000000;
             int threads = _r.Cpu.Threads > 0 ? _r.Cpu.Threads : Environment.ProcessorCount;
             new System.Threading.Thread(() =>
@@ -913,7 +914,13 @@ namespace HwTest
                         _statusPct = (int)pct;
                         _status = "CPU 测试中 · " + stage;
                     });
+                    new System.Threading.Thread(() =>
+                    {
+                        while (!single.Cancel && !_cpuCancel) System.Threading.Thread.Sleep(120);
+                        single.Cancel = true;
+                    }) { IsBackground = true }.Start();
                     _lastSingle = single.Run(1, iters, iters / 2);
+                    single.Cancel = true; // the run is over: this ends its stop watcher
                     SafeInvoke(() =>
                     {
                         _cpuResult.SetSingle(_lastSingle);
@@ -936,6 +943,7 @@ namespace HwTest
                             multi.Cancel = true;
                         }) { IsBackground = true }.Start();
                         _lastMulti = multi.Run(threads, iters, iters / 2);
+                        multi.Cancel = true; // the run is over: this ends its stop watcher
                     }
 
                     SafeInvoke(() =>
@@ -1065,7 +1073,7 @@ namespace HwTest
                     var bench = new GpuBench();
                     new System.Threading.Thread(() =>
                     {
-                        while (!_gpuCancel) System.Threading.Thread.Sleep(100);
+                        while (!bench.Cancel && !_gpuCancel) System.Threading.Thread.Sleep(100);
                         bench.Cancel = true;
                     }) { IsBackground = true }.Start();
                     GpuFrame frame = bench.Run(_surface, secs, _gpuLevel, accent, (el, fps) => SafeInvoke(() =>
@@ -1076,6 +1084,7 @@ namespace HwTest
                         _statusPct = (int)Math.Min(100, el / secs * 100.0);
                         _status = string.Format("显卡测试中 · {0:0.0} FPS", fps);
                     }));
+                    bench.Cancel = true; // the run is over: this ends its stop watcher
                     SafeInvoke(() =>
                     {
                         _busy = false;
@@ -1227,10 +1236,11 @@ namespace HwTest
                     });
                     new System.Threading.Thread(() =>
                     {
-                        while (!_diskCancel) System.Threading.Thread.Sleep(100);
+                        while (!bench.Cancel && !_diskCancel) System.Threading.Thread.Sleep(100);
                         bench.Cancel = true;
                     }) { IsBackground = true }.Start();
                     DiskScore ds = bench.Run(dir, bytes, true);
+                    bench.Cancel = true; // the run is over: this ends its stop watcher
                     SafeInvoke(() =>
                     {
                         _busy = false;
@@ -1342,10 +1352,11 @@ namespace HwTest
                     });
                     new System.Threading.Thread(() =>
                     {
-                        while (!_memCancel) System.Threading.Thread.Sleep(100);
+                        while (!bench.Cancel && !_memCancel) System.Threading.Thread.Sleep(100);
                         bench.Cancel = true;
                     }) { IsBackground = true }.Start();
                     MemScore ms = bench.Bandwidth(bytes, threads, true, _memSeconds);
+                    bench.Cancel = true; // the run is over: this ends its stop watcher
                     SafeInvoke(() =>
                     {
                         _busy = false;

@@ -88,7 +88,7 @@ namespace HwTest
                 case "move":
                     g.Clear(Color.Black);
                     g.FillRectangle(Brushes.White, r.X + 10, r.Y + 10, 12, 12);
-                    g.FillRectangle(new SolidBrush(Color.FromArgb(70, 70, 70)), r.X + 22, r.Y + 10, 12, 12);
+                    using (var gb = new SolidBrush(Color.FromArgb(70, 70, 70))) g.FillRectangle(gb, r.X + 22, r.Y + 10, 12, 12);
                     break;
                 case "shift":
                     g.Clear(Color.FromArgb(30, 30, 30));

@@ -51,7 +51,8 @@ namespace HwTest
         {
             _run = false;
             // The join gives up after 800 ms. _run is already false, so the loop still ends after
-            // its current round.
+            // its current round, and once _thread no longer names it, a Start soon after does not
+            // keep it running beside the new one.
             if (_thread != null) _thread.Join(800);
             _thread = null;
         }
@@ -63,7 +64,7 @@ namespace HwTest
             GetSystemTimes(out _prevIdle, out _prevKernel, out _prevUser);
             _prevCpu = DateTime.UtcNow;
             _prevDisk = DateTime.UtcNow;
-            while (_run)
+            while (_run && _thread == Thread.CurrentThread)
             {
                 var sw = Stopwatch.StartNew();
                 try
@@ -166,7 +167,7 @@ namespace HwTest
             {
                 const string wql = "SELECT Name,UtilizationPercentage FROM Win32_PerfFormattedData_GPUPerformanceCounters_GPUEngine";
                 double sum = 0; bool any = false;
-                foreach (ManagementObject m in ExecPerf(wql))
+                using (var mo = ExecPerf(wql)) foreach (ManagementObject m in mo)
                 {
                     string n = Convert.ToString(m["Name"]);
                     if (n == null) continue;
@@ -198,7 +199,7 @@ namespace HwTest
                 const string wql = "SELECT DiskReadBytesPerSec,DiskWriteBytesPerSec FROM Win32_PerfFormattedData_PerfDisk_PhysicalDisk WHERE Name='_Total'";
                 DateTime now = DateTime.UtcNow;
                 Int64 read = 0, write = 0; bool any = false;
-                foreach (ManagementObject m in ExecPerf(wql))
+                using (var mo = ExecPerf(wql)) foreach (ManagementObject m in mo)
                 {
                     read += ToLong(m["DiskReadBytesPerSec"]);
                     write += ToLong(m["DiskWriteBytesPerSec"]);
@@ -241,7 +242,7 @@ namespace HwTest
                 Int64 recv = 0, sent = 0; bool any = false;
                 // 汇总所有网卡的上下行（此处统一汇总）
                 const string wql = "SELECT BytesReceivedPerSec,BytesSentPerSec FROM Win32_PerfFormattedData_Tcpip_NetworkInterface";
-                foreach (ManagementObject m in ExecPerf(wql))
+                using (var mo = ExecPerf(wql)) foreach (ManagementObject m in mo)
                 {
                     recv += ToLong(m["BytesReceivedPerSec"]);
                     sent += ToLong(m["BytesSentPerSec"]);
@@ -389,11 +390,12 @@ namespace HwTest
             while (!doneEvt.WaitOne(120) && !Cancel)
                 if (tick != null) tick(threads - Volatile.Read(ref remain));
             // Workers do not poll Cancel. After a cancel this waits up to 3 s more, then each join
-            // up to 2 s, and a thread still running adds 0 to the total.
+            // up to 2 s, and a thread still running adds 0 to the total. The event is closed only
+            // once it is set, as a thread still running sets it when it ends.
             if (Cancel) doneEvt.WaitOne(3000);
             foreach (var th in threadsArr) { try { th.Join(2000); } catch { } }
             foreach (var r in results) total += r;
-            doneEvt.Close();
+            if (doneEvt.WaitOne(0)) doneEvt.Close();
             return total;
         }
 
@@ -426,7 +428,7 @@ namespace HwTest
                 if (tick != null) tick(threads - Volatile.Read(ref remain));
             if (Cancel) doneEvt.WaitOne(3000);
             foreach (var th in threadsArr) { try { th.Join(2000); } catch { } }
-            doneEvt.Close();
+            if (doneEvt.WaitOne(0)) doneEvt.Close();
             foreach (var r in results) total += r;
             return total;
         }
@@ -452,7 +454,7 @@ namespace HwTest
             Report(1, "预热中…");
             // The warm-up result is discarded.
             IntWorkload(50000, 1, null); // 简短预热
-            if (Cancel) return r;
+            if (Cancel) { r.Aborted = true; return r; }
             Report(8, string.Format("整数运算测试（{0} 线程）…", threads));
             var swI = Stopwatch.StartNew();
             // Integer progress maps finished threads onto 8–50%, and floating-point progress onto
@@ -595,14 +597,13 @@ namespace HwTest
             // The table holds at most n/8 ints and never more than 4Mi of them (16 MiB).
             int latN = Math.Min(n / 8, 1 << 22); // 上限 4Mi 元素
             int[] idxArr = new int[latN];
-            int step = 64; // 64 个元素 = 256 字节（缓存行级别步长，跨行访问）
             for (int i = 0; i < latN; i++)
-                idxArr[i] = ((i * step) % latN + latN) % latN;
-            // 随机打乱保证访问序列不可预测（Fisher-Yates）
+                idxArr[i] = i;
+            // 随机打乱成一个走遍整张表的单环，访问序列不可预测（Sattolo）
             var rng = new Random(12345);
             for (int i = latN - 1; i > 0; i--)
             {
-                int j = rng.Next(i + 1);
+                int j = rng.Next(i);
                 int t0 = idxArr[i]; idxArr[i] = idxArr[j]; idxArr[j] = t0;
             }
             // 确保不自环

@@ -126,7 +126,9 @@ namespace HwTest.Tests
             Ui.WaitFor(() => !Ui.Get<bool>(_f, "_busy"), 120);
             var s = Ui.Run(() => Ui.Get<MemScore>(Ui.Get<MemResultBox>(_f, "_memResult"), "_s"));
             Assert.False(s.Aborted);
-            Assert.True(s.FillGBs > 0 && s.CopyGBs > 0 && s.ReadGBs > 0 && s.LatencyNs > 0);
+            Assert.True(s.FillGBs > 0 && s.CopyGBs > 0 && s.ReadGBs > 0);
+            // The chase runs through the whole 16 MiB table, not a few cached lines (about 8 ns).
+            Assert.True(s.LatencyNs > 30, s.LatencyNs + " ns");
             Assert.True(s.StabilityPasses > 0);
             Assert.Equal(0, s.StabilityErrors);
             Assert.Equal(s.Score.ToString(), Ui.Run(() => Ui.Get<ResCard>(_f, "_rMem").Value));

@@ -73,6 +73,20 @@ namespace HwTest.Tests
             Assert.Equal(0, r.Score);
             Assert.Equal(0, r.MultiMops);
 
+            // A cancelled run gives up on a worker after about 5 s; the worker, ending some seconds
+            // later, must not throw (which ends the program).
+            Exception lost = null;
+            UnhandledExceptionEventHandler caught = (o, e) => lost = (Exception)e.ExceptionObject;
+            AppDomain.CurrentDomain.UnhandledException += caught;
+            try
+            {
+                var slow = new CpuBench();
+                slow.Progress = (pct, text) => { if (pct >= 52) slow.Cancel = true; };
+                Assert.True(slow.Run(1, 1000, int.MaxValue).Aborted);
+                System.Threading.Thread.Sleep(10000);
+                Assert.Null(lost);
+            }
+            finally { AppDomain.CurrentDomain.UnhandledException -= caught; }
         }
 
         [Fact]
