@@ -467,7 +467,7 @@ namespace HwTest
             }
         }
 
-        #region 3. 标题栏拖动缩放
+        #region 标题栏拖动缩放
 
         protected override void OnResize(EventArgs e)
         {
@@ -1507,7 +1507,7 @@ namespace HwTest
             int index = _cbMonitor.SelectedIndex;
             if (index < 0) index = 0;
             var f = new LcdForm(index);
-            f._hz = _r.MainGpu().Refresh;
+            f.RefreshHz = _r.MainGpu().Refresh;
             if (key == "auto")
             {
                 f.Show(this);

@@ -186,7 +186,7 @@ namespace HwTest.Tests
             Assert.Equal(Screen.AllScreens[0].Bounds, Ui.Run(() => lcd.Bounds));
             Assert.Equal(FormBorderStyle.None, Ui.Run(() => lcd.FormBorderStyle));
             // The refresh rate shown in its info text is the main GPU's (the sample repository's).
-            Assert.Equal(144, Ui.Run(() => Ui.Get<int>(lcd, "_hz")));
+            Assert.Equal(144, Ui.Run(() => lcd.RefreshHz));
             Ui.Do(() => Ui.Call(lcd, "OnKeyDown", new KeyEventArgs(Keys.Escape)));
             Ui.WaitFor(() => lcd.IsDisposed, 10);
         }
