@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Management;
-using System.Windows.Forms;
 
 namespace HwTest
 {
@@ -259,7 +258,7 @@ namespace HwTest
                 {
                     // Exponential smoothing keeps 40% of the old value and takes 60% from the new
                     // one. For example, old 10 and new 20 give 16.
-                    lock (_lock) { NetDownMBs = NetDownMBs * 0.4 + (recv) / (1024.0 * 1024.0) * 0.6; NetUpMBs = NetUpMBs * 0.4 + (sent) / (1024.0 * 1024.0) * 0.6; }
+                    lock (_lock) { NetDownMBs = NetDownMBs * 0.4 + recv / (1024.0 * 1024.0) * 0.6; NetUpMBs = NetUpMBs * 0.4 + sent / (1024.0 * 1024.0) * 0.6; }
                 }
                 _prevNetRecv = recv; _prevNetSent = sent; _prevNet = now;
             }
@@ -548,35 +547,35 @@ namespace HwTest
 
             // Fill：填充 0xA5
             Report(8, "顺序写入（Fill）…");
-            var swF = Stopwatch.StartNew();
+            var swStep = Stopwatch.StartNew();
             RunThreads(threads, idx =>
             {
                 int s = idx * chunk, e = Math.Min(n, s + chunk);
                 for (int i = s; i < e; i++) dst[i] = 0xA5;
             });
-            swF.Stop();
-            r.FillGBs = GBs(n, swF.Elapsed.TotalSeconds);
+            swStep.Stop();
+            r.FillGBs = GBs(n, swStep.Elapsed.TotalSeconds);
 
             if (Cancel) { r.Aborted = true; return r; }
 
             // Copy：内存拷贝
             Report(30, "内存拷贝（Copy）…");
-            swF.Restart();
+            swStep.Restart();
             RunThreads(threads, idx =>
             {
                 int s = idx * chunk, e = Math.Min(n, s + chunk);
                 Buffer.BlockCopy(src, s, dst, s, e - s);
             });
-            swF.Stop();
+            swStep.Stop();
             // Copy counts n bytes read plus n bytes written. For example, 1 GiB copied in 0.25 s
             // reports 8 GB/s.
-            r.CopyGBs = GBs(n * 2L, swF.Elapsed.TotalSeconds);
+            r.CopyGBs = GBs(n * 2L, swStep.Elapsed.TotalSeconds);
 
             if (Cancel) { r.Aborted = true; return r; }
 
             // Read：每 8 字节取样求和
             Report(52, "顺序读取（Read）…");
-            swF.Restart();
+            swStep.Restart();
             var sums = new long[threads];
             RunThreads(threads, idx =>
             {
@@ -587,8 +586,8 @@ namespace HwTest
                 // Storing each sum keeps the loop's result in use.
                 sums[idx] = acc;
             });
-            swF.Stop();
-            r.ReadGBs = GBs(n, swF.Elapsed.TotalSeconds);
+            swStep.Stop();
+            r.ReadGBs = GBs(n, swStep.Elapsed.TotalSeconds);
 
             if (Cancel) { r.Aborted = true; return r; }
 
@@ -610,16 +609,16 @@ namespace HwTest
             for (int i = 0; i < latN; i++)
                 if (idxArr[i] == i) idxArr[i] = (i + 1) % latN;
 
-            swF.Restart();
-            int costVal = 0;
+            swStep.Restart();
+            int pos = 0;
             long hops = Math.Max(2000000, latN * 8);
             // Each hop needs the value loaded by the hop before it, so loads cannot overlap and
             // the time per hop approximates one access.
-            for (long h = 0; h < hops; h++) { costVal = idxArr[costVal]; }
-            swF.Stop();
+            for (long h = 0; h < hops; h++) { pos = idxArr[pos]; }
+            swStep.Stop();
             // Milliseconds × 1,000,000 gives nanoseconds, so this is ns per hop. For example, 40
             // ms over 4,000,000 hops gives 10 ns.
-            r.LatencyNs = (swF.Elapsed.TotalMilliseconds * 1_000_000.0) / hops;
+            r.LatencyNs = (swStep.Elapsed.TotalMilliseconds * 1_000_000.0) / hops;
 
             if (Cancel) { r.Aborted = true; return r; }
 
@@ -660,9 +659,9 @@ namespace HwTest
                 {
                     int s = idx * chunk, e = Math.Min(n, s + chunk);
                     var rnd = new Random(1000 + idx);
-                    int local = 0;
+                    int mismatches = 0;
                     long k = 0;
-                    long crc = 0;
+                    long markerSum = 0;
                     while (!timeout && !Cancel && sw.Elapsed.TotalSeconds < seconds)
                     {
                         // 随机窗口写一段魔数，随后回读应一致
@@ -671,14 +670,14 @@ namespace HwTest
                         byte marker = (byte)(0x11 + rnd.Next(200));
                         for (int i = 0; i < 256; i++) buf[pos + i] = marker;
                         // 回读校验（单线程读本线程窗口即可）
-                        for (int i = 0; i < 256; i++) if (buf[pos + i] != marker) local++;
+                        for (int i = 0; i < 256; i++) if (buf[pos + i] != marker) mismatches++;
                         // The checksum is the sum of every marker written.
-                        crc = crc + marker;
+                        markerSum = markerSum + marker;
                         k++;
                     }
                     // Each worker writes its totals once, after its loop. They are read only after
                     // the joins.
-                    err[idx] = local; pss[idx] = k; cks[idx] = crc;
+                    err[idx] = mismatches; pss[idx] = k; cks[idx] = markerSum;
                 }) { IsBackground = true };
                 workers[t].Start();
             }
@@ -702,9 +701,8 @@ namespace HwTest
         {
             // One thread runs the body inline on the caller.
             if (threads <= 1) { body(0); return; }
-            int n = threads;
-            var thrs = new Thread[n];
-            for (int t = 0; t < n; t++)
+            var thrs = new Thread[threads];
+            for (int t = 0; t < threads; t++)
             {
                 int idx = t;
                 thrs[t] = new Thread(() => { body(idx); }) { IsBackground = true };

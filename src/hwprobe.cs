@@ -2,10 +2,7 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using System.Threading;
-using System.Security.Cryptography;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
-using System.Management;
 
 namespace HwTest
 {
@@ -144,8 +141,8 @@ namespace HwTest
             var timer = new System.Windows.Forms.Timer();
             timer.Interval = 1;
 
-            var swT = 0.0;
-            int swFrames = 0;
+            var lastT = 0.0;
+            int frames = 0;
             object sync = new object();
             bool running = true;
 
@@ -159,13 +156,13 @@ namespace HwTest
                 }
                 t = sw.Elapsed.TotalSeconds;
 
-                swFrames++;
+                frames++;
                 double now = sw.Elapsed.TotalSeconds;
                 // FPS is measured over windows of at least 0.1 s. Example: 6 frames in 0.1 s gives
                 // 60.
-                if (now - swT >= 0.1)
+                if (now - lastT >= 0.1)
                 {
-                    double fps = swFrames / (now - swT);
+                    double fps = frames / (now - lastT);
                     lock (sync)
                     {
                         f.FpsHistory.Add((float)fps);
@@ -177,8 +174,8 @@ namespace HwTest
                         f.FrameMs = 1000.0 / Math.Max(1, fps);
                     }
                     if (onTick != null) onTick(now, fps);
-                    swFrames = 0;
-                    swT = now;
+                    frames = 0;
+                    lastT = now;
                 }
 
                 // The frame time reaches the surface through Tag. Invalidate followed by Update
@@ -246,15 +243,14 @@ namespace HwTest
                 }
                 t = sw.Elapsed.TotalSeconds;
                 frames++;
-                double now = t;
-                if (now - lastT >= 0.1)
+                if (t - lastT >= 0.1)
                 {
-                    double fps = frames / (now - lastT);
+                    double fps = frames / (t - lastT);
                     // Unlike Run, history is not capped here, so the final average covers the
                     // whole run.
                     lock (sync) { f.FpsHistory.Add((float)fps); f.Fps = fps; }
-                    if (onTick != null) onTick(now, fps);
-                    frames = 0; lastT = now;
+                    if (onTick != null) onTick(t, fps);
+                    frames = 0; lastT = t;
                 }
                 surface.Tag = t;
                 surface.Invalidate();
@@ -454,7 +450,6 @@ namespace HwTest
                     // GiB is 262144 blocks, giving 32768 reads; 64 MiB gives 2048.
                     long maxBlocks = Math.Max(2000, fileSize / R4K / 8);
                     int iters = (int)Math.Min(60000, maxBlocks);
-                    var block4k = new byte[R4K];
                     // A fixed seed repeats the offset sequence each run. The write loop continues
                     // this same sequence, so write offsets differ from read offsets.
                     var rnd2 = new Random(99);
@@ -490,7 +485,7 @@ namespace HwTest
                     var swRw = Stopwatch.StartNew();
                     using (var fs = new FileStream(file, FileMode.Open, FileAccess.Write, FileShare.None, R4K, FileOptions.WriteThrough | FileOptions.RandomAccess))
                     {
-                        var buf = block4k;
+                        var buf = new byte[R4K];
                         // Example: 32768 reads give 10922 writes, and never fewer than 1000.
                         int iw = Math.Max(1000, iters / 3);
                         for (int i = 0; i < iw; i++)
@@ -521,8 +516,8 @@ namespace HwTest
                 // score is 1049. Random write never counts.
                 double seq = Math.Sqrt(Math.Max(1, score.SeqReadMBs) * Math.Max(1, score.SeqWriteMBs));
                 // Random reads add at most 400 points. This is 0 when doRandom is false.
-                double rnd_ = (score.RndReadIOPS > 0) ? Math.Min(400, score.RndReadIOPS / 100.0) : 0;
-                double raw = seq * 2 + rnd_;
+                double randomBonus = (score.RndReadIOPS > 0) ? Math.Min(400, score.RndReadIOPS / 100.0) : 0;
+                double raw = seq * 2 + randomBonus;
                 score.Score = (int)Math.Round(raw);
                 // Only the success path sets Seconds. Aborted or failed runs report 0.
                 score.Seconds = sw.Elapsed.TotalSeconds;
@@ -554,8 +549,7 @@ namespace HwTest
                     if (d.DriveType != DriveType.Fixed) continue;
                     try
                     {
-                        string r = d.RootDirectory.FullName;
-                        list.Add(r);
+                        list.Add(d.RootDirectory.FullName);
                     }
                     catch { }
                 }
