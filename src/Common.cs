@@ -4,10 +4,8 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.IO;
-using System.Management;
 using System.Runtime.InteropServices;
 using System.Text;
-using Microsoft.Win32;
 
 namespace HwTest
 {
@@ -48,7 +46,7 @@ namespace HwTest
         {
             if (bytes <= 0) return "—";
             // Cache sizes use binary units: 1572864 gives "1.5 MB" and 32768 gives "32 KB".
-            if (bytes >= 1L << 20) { double m = bytes / (double)(1 << 20); return m.ToString("0.#", CultureInfo.InvariantCulture) + " MB"; }
+            if (bytes >= 1L << 20) return (bytes / (double)(1 << 20)).ToString("0.#", CultureInfo.InvariantCulture) + " MB";
             if (bytes >= 1024) return (bytes / 1024.0).ToString("0", CultureInfo.InvariantCulture) + " KB";
             return bytes + " B";
         }
@@ -68,8 +66,8 @@ namespace HwTest
         {
             if (bps <= 0) return "—";
             // Link speeds use decimal units: 2500000000 gives "2.5 Gbps".
-            if (bps >= 1000000000L) { double g = bps / 1e9; return g.ToString("0.##", CultureInfo.InvariantCulture) + " Gbps"; }
-            if (bps >= 1000000L) { double m = bps / 1e6; return m.ToString("0", CultureInfo.InvariantCulture) + " Mbps"; }
+            if (bps >= 1000000000L) return (bps / 1e9).ToString("0.##", CultureInfo.InvariantCulture) + " Gbps";
+            if (bps >= 1000000L) return (bps / 1e6).ToString("0", CultureInfo.InvariantCulture) + " Mbps";
             return (bps / 1000.0).ToString("0", CultureInfo.InvariantCulture) + " Kbps";
         }
         public static string Rate(double v, string unit)

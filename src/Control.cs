@@ -67,7 +67,7 @@ namespace HwTest
     public class ResCard : Control
     {
         /// <summary>
-        /// "—" is the untested placeholder; the unit test below compares against this exact string.
+        /// "—" is the untested placeholder; OnPaint compares against this exact string.
         /// </summary>
         private string _value = "—";
         private string _sub = "尚未测试";

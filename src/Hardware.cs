@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Management;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -45,7 +44,7 @@ namespace HwTest
         /// r.Errors and logged, and the remaining sections still run. Collect therefore returns a
         /// report even when every section fails.
         /// </summary>
-        private static void Safe(Report r, string name, System.Action a)
+        private static void Safe(Report r, string name, Action a)
         {
             try { a(); }
             catch (Exception ex)
@@ -189,7 +188,7 @@ namespace HwTest
                 break;
             }
             // 运行时间：TickCount64（Vista+），老系统退化到 TickCount（会回卷）
-            os.Uptime = (long)(Environment.TickCount >= 0 ? (uint)Environment.TickCount / 1000 : (ulong)(long)Environment.TickCount / 1000);
+            os.Uptime = (long)(Environment.TickCount >= 0 ? (uint)Environment.TickCount / 1000 : (ulong)Environment.TickCount / 1000);
             // This overwrites the TickCount-based value. If the call throws, the value computed
             // above stays.
             try { os.Uptime = (long)(Native.GetTickCount64() / 1000); } catch { }
@@ -219,7 +218,6 @@ namespace HwTest
                 c.L3 = L(mo, "L3CacheSize") * 1024;
                 c.Socket = S(mo, "SocketDesignation");
                 c.Family = S(mo, "Family");
-                var pwr = S(mo, "PowerManagementCapabilities");
                 c.CurrentMHz = I(mo, "CurrentClockSpeed");
                 break;
             }

@@ -1,9 +1,3 @@
-using System.Diagnostics;
-using System.Drawing.Drawing2D;
-using System.Management;
-using System.Runtime.InteropServices;
-using Microsoft.Win32;
-
 namespace HwTest
 {
     /// <summary>CPU reference spec.</summary>
